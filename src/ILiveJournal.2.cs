@@ -13,28 +13,9 @@ namespace lj2blogger
     /// not the C# member name, so renaming members is harmless.
     /// </summary>
     [XmlRpcUrl("http://www.livejournal.com/interface/xmlrpc")]
-    interface ILiveJournal
+    partial interface ILiveJournal
     {
-        [XmlRpcMethod("LJ.XMLRPC.getchallenge")]
-        XmlRpcStruct getchallenge();
-     
         [XmlRpcMethod("LJ.XMLRPC.login")]
         XmlRpcStruct login(XmlRpcStruct lgstrut);
-
-        [XmlRpcMethod("LJ.XMLRPC.getevents")]
-        XmlRpcStruct getevents(XmlRpcStruct getevents);
-
-        /// <summary>
-        /// Unlike the others, the reply is mapped onto SyncItemsResponse, so its fields must match
-        /// the reply's member names.
-        /// </summary>
-        [XmlRpcMethod("LJ.XMLRPC.syncitems")]
-        SyncItemsResponse syncitems(XmlRpcStruct syncitems);
-
-        [XmlRpcMethod("LJ.XMLRPC.getdaycounts")]
-        XmlRpcStruct getdaycounts(XmlRpcStruct getdaycounts);
-
-        [XmlRpcMethod("LJ.XMLRPC.postevent")]
-        XmlRpcStruct postevent(XmlRpcStruct postevent);
     }
 }

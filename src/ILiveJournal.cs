@@ -5,7 +5,7 @@ namespace lj2blogger {
   /// <summary>
   /// Each attribute gives the remote method name that the generated proxy calls.
   /// </summary>
-  public interface ILiveJournal : IXmlRpcProxy {
+  public partial interface ILiveJournal : IXmlRpcProxy {
 
     [XmlRpcMethod("LJ.XMLRPC.getchallenge")]
     XmlRpcStruct getchallenge();
@@ -13,6 +13,10 @@ namespace lj2blogger {
     [XmlRpcMethod("LJ.XMLRPC.getevents")]
     XmlRpcStruct getevents(XmlRpcStruct request);
     
+    /// <summary>
+    /// Unlike the others, the reply is mapped onto SyncItemsResponse, so its fields must match
+    /// the reply's member names.
+    /// </summary>
     [XmlRpcMethod("LJ.XMLRPC.syncitems")]
     SyncItemsResponse syncitems(XmlRpcStruct request); 
   

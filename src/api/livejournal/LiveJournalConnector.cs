@@ -46,12 +46,13 @@ namespace lj2blogger.api.livejournal
                 getSyncItems();
             }
    
+            // Counted before earliestDateTime, which marks the item it returns as downloaded.
+            int startingTotal = syncItems.itemsToDownload();
+            int itemsToDownload = syncItems.itemsToDownload();
+
             // The first request starts one second before the earliest undownloaded item, pushed
             // back by the random offset; later passes use only the one second.
             DateTime lastReturnedTime = syncItems.earliestDateTime(false) - oneSecond - firstTimeOffset;
-            
-            int startingTotal = syncItems.itemsToDownload();
-            int itemsToDownload = syncItems.itemsToDownload();
             // Starts at 1 so the loop runs at least once when items remain.
             int itemsJustDownloaded = 1;
             int totalItemsDownloaded = 0;
@@ -68,9 +69,9 @@ namespace lj2blogger.api.livejournal
                     // Mark off the SyncItems that we've downloaded to date.
                     output.MarkDownloadedSyncItems(ref syncItems);
 
+                    itemsToDownload = syncItems.itemsToDownload();
                     // We need to set the time of the last SyncItem for the next download loop
                     lastReturnedTime = syncItems.earliestDateTime(false) - oneSecond;
-                    itemsToDownload = syncItems.itemsToDownload();
 
                     // Counts come from the shrinking remaining total, so a pass that marks nothing
                     // gives zero here and ends the loop instead of repeating the same request

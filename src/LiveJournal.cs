@@ -163,6 +163,7 @@ namespace lj2blogger
       
       // total starts above count so the loop always runs at least once.
       int count = 0, total = 1;
+      DateTime lastsync = DateTime.MinValue;
 
       do
       {
@@ -177,14 +178,17 @@ namespace lj2blogger
         request.Add("auth_response", auth_response);
         request.Add("ver", 1);
         request.Add("clientversion", _clientname);
-        // Each pass resumes from the newest time already collected; on the first pass the list is
-        // empty and DateTime.MinValue is sent.
-        request.Add("lastsync", returnCollection.mostRecentDateTime(true).ToString("yyyy-MM-dd HH:mm:ss"));
+        // Each pass resumes from the newest time in the previous reply, items of every kind
+        // included; on the first pass DateTime.MinValue is sent.
+        request.Add("lastsync", lastsync.ToString("yyyy-MM-dd HH:mm:ss"));
 
         SyncItemsResponse response = LiveJournalInterface.syncitems(request);
         // Only items whose name starts with the log-entry prefix are kept, so other item kinds
         // never reach the collection.
         returnCollection.InsertSyncItemsLogOnly(response.syncitems);
+        foreach (SyncItem s in response.syncitems)
+          if (lastsync < DateTime.Parse(s.time))
+            lastsync = DateTime.Parse(s.time);
 
         count = response.count;
         total = response.total;

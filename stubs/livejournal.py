@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
-"""Stand-in for the LiveJournal server: the LJ.XMLRPC methods this project calls, with accounts
-from the command line and journals held in memory.
+"""Stand-in for the LiveJournal server: the LJ.XMLRPC methods this project and its tests call,
+with accounts from the command line and journals held in memory.
 
 It listens on 127.0.0.1 and also takes requests sent to it as an HTTP proxy, so a client whose
 URL is LiveJournal's own reaches it with http_proxy=http://127.0.0.1:PORT.
@@ -39,7 +39,7 @@ class LiveJournal:
         self.accounts = {}
         for number, account in enumerate(users, 1):
             name, password = account.split(":", 1)
-            self.accounts[name] = {"userid": number, "password": password, "entries": []}
+            self.accounts[name] = {"userid": number, "password": password, "entries": [], "syncitems": []}
         self.page_size = page_size
         self.challenges = set()
         self.last_sync = None
@@ -91,7 +91,15 @@ class LiveJournal:
             "sync": self.sync_time(),
         }
         account["entries"].append(entry)
+        account["syncitems"].append({"item": "L-%d" % entry["itemid"], "action": "create", "time": entry["sync"]})
         return {"itemid": entry["itemid"], "anum": entry["anum"]}
+
+    def addcomment(self, request):
+        """A comment counts only as a sync item of kind C in the commenter's own journal."""
+        account = self.authenticate(request)
+        talkid = len(account["syncitems"]) + 1
+        account["syncitems"].append({"item": "C-%d" % talkid, "action": "create", "time": self.sync_time()})
+        return {"status": "OK", "dtalkid": talkid}
 
     def getevents(self, request):
         account = self.authenticate(request)
@@ -111,8 +119,8 @@ class LiveJournal:
         return {"events": events}
 
     def syncitems(self, request):
-        changes = self.changes(self.authenticate(request), request)
-        page = [{"item": "L-%d" % e["itemid"], "action": "create", "time": e["sync"]} for e in changes[:self.page_size]]
+        changes = [i for i in self.authenticate(request)["syncitems"] if i["time"] > request.get("lastsync", "")]
+        page = changes[:self.page_size]
         return {"syncitems": page, "count": len(page), "total": len(changes)}
 
     def getdaycounts(self, request):
@@ -130,7 +138,7 @@ def main():
     args = parser.parse_args()
     journal = LiveJournal(args.user, args.page_size)
     server = SimpleXMLRPCServer(("127.0.0.1", args.port), requestHandler=Handler)
-    for name in ("getchallenge", "login", "postevent", "getevents", "syncitems", "getdaycounts"):
+    for name in ("getchallenge", "login", "postevent", "addcomment", "getevents", "syncitems", "getdaycounts"):
         server.register_function(getattr(journal, name), "LJ.XMLRPC." + name)
     print("LiveJournal stand-in on 127.0.0.1:%d" % args.port, flush=True)
     server.serve_forever()

@@ -19,6 +19,12 @@ namespace lj2blogger.nunit.livejournal {
   [TestFixture]
   public class LiveJournalTest {
 
+    [XmlRpcUrl("http://www.livejournal.com/interface/xmlrpc")]
+    public interface ICommenter : IXmlRpcProxy {
+      [XmlRpcMethod("LJ.XMLRPC.addcomment")]
+      XmlRpcStruct addcomment(XmlRpcStruct request);
+    }
+
     private const string Password = "secret";
     private Process server;
 
@@ -63,6 +69,16 @@ namespace lj2blogger.nunit.livejournal {
         LiveJournal.postevent(user, Password, "text of day " + day, "day " + day, new DateTime(2010, 1, day, 12, 0, 0));
     }
 
+    private static XmlRpcStruct Signed(string user) {
+      string challenge = LiveJournal.GetChallenge();
+      XmlRpcStruct request = new XmlRpcStruct();
+      request.Add("username", user);
+      request.Add("auth_method", "challenge");
+      request.Add("auth_challenge", challenge);
+      request.Add("auth_response", MD5Wrapper.MD5_string(challenge + MD5Wrapper.MD5_string(Password)));
+      return request;
+    }
+
     private static User NewUser(string name) {
       User user = new User();
       user.username = name;
@@ -94,12 +110,19 @@ namespace lj2blogger.nunit.livejournal {
       Assert.AreEqual(new DateTime(2011, 5, 6, 7, 8, 0), entry.published);
     }
 
-    [Test]
+    [Test, Timeout(20000)]
     public void TestCountEntries() {
-      Post("count", 1, 1, 2);
+      Post("count", 1);
+      ICommenter commenter = (ICommenter)XmlRpcProxyGen.Create(typeof(ICommenter));
+      for (int i = 0; i < 2; i++) {
+        XmlRpcStruct comment = Signed("count");
+        comment.Add("body", "a comment");
+        commenter.addcomment(comment);
+      }
+      Post("count", 1, 2);
 
       Assert.AreEqual(3, LiveJournal.getTotalEntries("count", Password));
-      // Three sync items come in two pages of two.
+      // Three entries and two comments come in pages of two; the second page holds only comments.
       Assert.AreEqual(3, new LiveJournalConnector(NewUser("count")).journalEntryCount());
     }
 
@@ -108,12 +131,7 @@ namespace lj2blogger.nunit.livejournal {
       Post("lastn", 1, 2, 3);
       // LiveJournal.postevent sends no security, so the private entry goes through the interface.
       ILiveJournal lj = (ILiveJournal)XmlRpcProxyGen.Create(typeof(ILiveJournal));
-      string challenge = LiveJournal.GetChallenge();
-      XmlRpcStruct request = new XmlRpcStruct();
-      request.Add("username", "lastn");
-      request.Add("auth_method", "challenge");
-      request.Add("auth_challenge", challenge);
-      request.Add("auth_response", MD5Wrapper.MD5_string(challenge + MD5Wrapper.MD5_string(Password)));
+      XmlRpcStruct request = Signed("lastn");
       request.Add("event", "Grüße aus Köln");
       request.Add("subject", "Café");
       request.Add("security", "private");

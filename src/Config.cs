@@ -23,8 +23,9 @@ namespace lj2blogger {
           object o = appKey.GetValue(s);
           configTuples.Add(s, o.ToString());
         }
+        appKey.Close();
       } else {
-        Registry.CurrentUser.CreateSubKey(AppKeyLocation);
+        Registry.CurrentUser.CreateSubKey(AppKeyLocation).Close();
       }
     }
 
@@ -39,6 +40,7 @@ namespace lj2blogger {
         while(configEnumerator.MoveNext()) {
           UpdateRegKey(appKey, configEnumerator.Key.ToString(), configEnumerator.Value.ToString());
         }
+        appKey.Close();
       }
     }
 

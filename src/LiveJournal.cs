@@ -187,8 +187,11 @@ namespace lj2blogger
         // never reach the collection.
         returnCollection.InsertSyncItemsLogOnly(response.syncitems);
         foreach (SyncItem s in response.syncitems)
-          if (lastsync < DateTime.Parse(s.time))
-            lastsync = DateTime.Parse(s.time);
+        {
+          DateTime sDate = DateTime.Parse(s.time);
+          if (lastsync < sDate)
+            lastsync = sDate;
+        }
 
         count = response.count;
         total = response.total;

@@ -16,6 +16,6 @@ namespace lj2blogger
     partial interface ILiveJournal
     {
         [XmlRpcMethod("LJ.XMLRPC.login")]
-        XmlRpcStruct login(XmlRpcStruct lgstrut);
+        XmlRpcStruct login(XmlRpcStruct request);
     }
 }

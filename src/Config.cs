@@ -53,9 +53,8 @@ namespace lj2blogger {
         // caught.
         val = configTuples[name].ToString();
       }
-      catch (System.NullReferenceException e) 
+      catch (System.NullReferenceException) 
       {
-        String s = e.Message;
       }
 
       return val;

@@ -44,8 +44,7 @@ namespace lj2blogger {
             UTF8Encoding enc = new UTF8Encoding();
             entry.body = enc.GetString((Byte[])h["event"]);
           } else {
-            Exception ex = new Exception("Found an unexpected type while Inserting Journal Entries - expected a string or a byte stream");
-            throw ex;
+            throw new Exception("Found an unexpected type while Inserting Journal Entries - expected a string or a byte stream");
           }
           
           if (h.ContainsKey("subject"))
@@ -62,8 +61,7 @@ namespace lj2blogger {
             }
             else
             {
-              Exception ex = new Exception("Found an unexpected type while Inserting Journal Entries - expected a string or a byte stream");
-              throw ex;
+              throw new Exception("Found an unexpected type while Inserting Journal Entries - expected a string or a byte stream");
             }
           }
 
@@ -93,8 +91,7 @@ namespace lj2blogger {
         }
 
       } else {
-        Exception e = new Exception("XmlRpcStruct is not composed correctly.  Expecting a count of 1 in base item");
-        throw e;
+        throw new Exception("XmlRpcStruct is not composed correctly.  Expecting a count of 1 in base item");
       }
 
     }

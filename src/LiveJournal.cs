@@ -53,12 +53,10 @@ namespace lj2blogger
     }
     public static string GetChallenge()
     {
-      string challenge = "";
       XmlRpcStruct reply = LiveJournalInterface.getchallenge();
       // Throws on the cast if the reply's "challenge" member is not a string; a missing member
       // yields null.
-      challenge = (string)((Hashtable)reply)["challenge"];
-      return challenge;
+      return (string)reply["challenge"];
     }
 
     /// <summary>
@@ -282,8 +280,7 @@ namespace lj2blogger
           }
           
         } else {
-          Exception e = new Exception("LiveJournal's getdaycount returned a unexpected response (struc with count != 1)");
-          throw e;
+          throw new Exception("LiveJournal's getdaycount returned a unexpected response (struc with count != 1)");
         }
       } catch (Exception e) {
         throw e;

@@ -83,7 +83,7 @@ namespace lj2blogger.api.livejournal
                     progressBar.Step = itemsJustDownloaded;
                     progressBar.PerformStep();
 
-                    statusText.Text = totalItemsDownloaded.ToString() + " of " + startingTotal.ToString(); ;
+                    statusText.Text = totalItemsDownloaded.ToString() + " of " + startingTotal.ToString();
                     // Refresh repaints right away, since the loop runs on the UI thread and would
                     // otherwise keep the text from updating until fetch returns.
                     statusText.Refresh();
@@ -122,8 +122,7 @@ namespace lj2blogger.api.livejournal
             // Always fetches the list again, so the count reflects the server and replaces any
             // list a later fetch would use.
             getSyncItems();
-            int count = syncItems.Count;
-            return count;
+            return syncItems.Count;
         }
     }
 }

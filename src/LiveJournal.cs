@@ -274,9 +274,9 @@ namespace lj2blogger
           daycountenum.MoveNext();
 
           Array a = (Array)daycountenum.Value;
-          foreach (Hashtable i in a) {
+          foreach (Hashtable day in a) {
             // Sums the per-day counts, e.g. days of 3, 0 and 2 give 5.
-            totalEntries += (int)i["count"];
+            totalEntries += (int)day["count"];
           }
           
         } else {

@@ -27,10 +27,10 @@ namespace lj2blogger.api.livejournal
             // Get a random time for the first time offset sample to trick LJ into giving us different sets of data on 1st attempts
             Random myRand = new Random();
             // Next(1, 10) excludes 10, so the offset is 1 to 9 minutes.
-            int r = myRand.Next(1, 10);
+            int offsetMinutes = myRand.Next(1, 10);
             // The offset is static, so a new connector also changes it for any other instance
             // already created.
-            firstTimeOffset = new TimeSpan(0, r, 0);
+            firstTimeOffset = new TimeSpan(0, offsetMinutes, 0);
         }
 
         /// <summary>
